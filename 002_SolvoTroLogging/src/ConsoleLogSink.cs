@@ -55,9 +55,8 @@ namespace SolvoTro.Logging
             foreach(XmlNode child in eLog.ChildNodes)
             {
                 string strNodeValue = PathUtils.GetNodeValue(child);
-                // Every child node is visited here, not only elements. The value is dereferenced
-                // without a null check.
-                if(child.Name.Equals("useStdErr") && strNodeValue.ToLower().Trim().Equals("true"))
+                // Every child node is visited here, not only elements. An empty value leaves stdout.
+                if(child.Name.Equals("useStdErr") && strNodeValue != null && strNodeValue.ToLower().Trim().Equals("true"))
                 {
                     _UseStdErr = true;
                 }

@@ -148,8 +148,8 @@ namespace SolvoTro.Logging
         }
 
         /// <summary>
-        /// Size rotation is only enabled by this constructor or by calling LimitLogFileSize
-        /// directly. Configure never sets it, even when "maxSize" is given.
+        /// Size rotation is enabled by this constructor, by setting LimitLogFileSize, or by
+        /// "maxSize" in Configure.
         /// </summary>
         public FileLogSink(string strPath, string strFileName, bool bRotateDaily, bool bRotateOnStartup, long lMaxSize):this(strPath, strFileName, bRotateDaily, bRotateOnStartup)
         {
@@ -231,6 +231,7 @@ namespace SolvoTro.Logging
                                 }
                             }
                             MaxLogFileSize = Int64.Parse(strChildValue) * KB;
+                            LimitLogFileSize = true;
                         }
                         catch(Exception)
                         {
@@ -270,8 +271,8 @@ namespace SolvoTro.Logging
 
         protected virtual void Publish(string strMsg)
         {
-			// The first write opens the file in non-append mode. This advances the "%u" index and
-			// truncates the target, even when RotateOnStartup is false.
+			// The first write opens the file as the constructor does: it appends unless
+			// RotateOnStartup is set, which advances the "%u" index and truncates the target.
 			lock(this)
 			{
 				//first check if logging to us is ok
@@ -281,7 +282,7 @@ namespace SolvoTro.Logging
                     //or if there is some sort of problem with it.
 					try 
 					{ 
-						OpenLogFile(false);
+						OpenLogFile(!_bRotateOnStartup);
 					}
 					catch(Exception ex)
 					{
@@ -295,9 +296,7 @@ namespace SolvoTro.Logging
 					if(_bRotateDaily)
 					{
 						DateTime createOn = this._currentFile.CreationTime;
-						// The file's creation day is compared only by day of month. The same day
-						// number in a different month does not trigger a rotation.
-						if(createOn.Day != DateTime.Now.Day)
+						if(createOn.Date != DateTime.Now.Date)
 						{
 							//then rotate the file
 							_writerCurrentLog.WriteLine("[Log daily rotation triggers on "+DateTime.Now.ToShortDateString()+" at "+DateTime.Now.ToLongTimeString()+"]");
@@ -307,9 +306,8 @@ namespace SolvoTro.Logging
 
 					if(_bRotateOnSize)
 					{
-						// FileInfo.Length is cached from when the FileInfo was created and is not
-						// refreshed here. Whether this check sees the bytes written since then
-						// depends on the FileInfo state at the time of the check.
+						// FileInfo caches Length, so it is refreshed to see the bytes written.
+						this._currentFile.Refresh();
 						if(this._currentFile.Length >= this.MaxLogFileSize)
 						{
 							// The marker line is written to the old file before Rotate closes it,
@@ -498,17 +496,17 @@ namespace SolvoTro.Logging
                 maxID = (maxID+1)%_nMaxLogFiles;
             }
 
-            // When appending with no matching file, maxID stays -1 and "%u" becomes "-1".
-            strLogName = strLogName.Replace("%u",maxID.ToString());
+            // When appending with no matching file, the first index, 0, is used.
+            strLogName = strLogName.Replace("%u",Math.Max(maxID,0).ToString());
             //now we have our index to use
             {
                 string strFullPath = "";
                 if(_strFilePath != null)
                 {
                     strFullPath+=_strFilePath;
-                    // A backslash separator is hard-coded. A path of "." is used after falling
-                    // back from an unreadable directory.
-                    strFullPath+='\\';
+                    // The platform's separator, so FileInfo finds the file under Mono too. A path
+                    // of "." is used after falling back from an unreadable directory.
+                    strFullPath+=Path.DirectorySeparatorChar;
                 }
                 strFullPath+=strLogName;
 

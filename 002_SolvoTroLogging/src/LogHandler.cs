@@ -242,8 +242,8 @@ namespace SolvoTro.Logging
                 {
                     //the current structure that we expect is:
                     //
-                    //<config assembly='optional'>
-                    //  <className>value</className>
+                    //<config>
+                    //  <className assembly='optional'>value</className>
                     //  <config>
                     //     [any child element needed]
                     //  </config>
@@ -259,12 +259,9 @@ namespace SolvoTro.Logging
 
                             //look if it's in a different assembly, we need to get the element
                             XmlElement elemChild = child as XmlElement;
-                            // The presence of the attribute is tested on className, but the value
-                            // is read from the logSink element. If logSink has no such attribute,
-                            // the value is empty and becomes null.
                             if(elemChild.HasAttribute("assembly"))
                             {
-                                strSinkAssemblyName = eSink.GetAttribute("assembly").Trim();
+                                strSinkAssemblyName = elemChild.GetAttribute("assembly").Trim();
                                 if(strSinkAssemblyName.Length == 0)
                                 {
                                     strSinkAssemblyName = null;
