@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Xml;
+using SchemaExplorer.ACORD;
+using SchemaExplorer.Model;
+using SolvoTro.Util;
 using Xunit;
 
 // Console, Trace and the config-file logging are process-wide, so tests run one at a time.
@@ -25,9 +30,33 @@ namespace SolvoTro.Tests
             return dir;
         }
 
+        /// <summary>Loads a dump file as MainWindow does, with a listener that records what it is told.</summary>
+        public static AcordSchema Load(string path, StatusRecorder listener)
+        {
+            DumpFileParser parser = new DumpFileParser();
+            parser.FileName = path;
+            parser.StatusListener = listener;
+            parser.Parse();
+            return parser.Schema;
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
         public static string DataFile(string name)
         {
-            return Path.Combine(Path.GetDirectoryName(typeof(TestData).Assembly.Location), "data", name);
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
         }
+    }
+
+    public class StatusRecorder : IStatusListener
+    {
+        public List<string> Calls = new List<string>();
+
+        public void StatusStarted(string category, string message) { Calls.Add("started: " + message); }
+        public void StatusUpdate(string category, string message) { Calls.Add("update: " + message); }
+        public void StatusStopped(string category, string message) { Calls.Add("stopped: " + message); }
     }
 }

@@ -38,6 +38,8 @@ namespace SchemaExplorer.ACORD {
 
 			if (StatusListener != null) StatusListener.StatusStarted("ACORD", "Reading specification file");
 
+			if (StatusListener != null) new XmlEventProxy(doc, StatusListener);
+
 			// A null resolver stops the DOCTYPE's external DTD from being fetched during load.
 			doc.XmlResolver = null;
 			doc.Load(FileName);

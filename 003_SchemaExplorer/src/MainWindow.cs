@@ -1,0 +1,160 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+using SchemaExplorer.ACORD;
+using SchemaExplorer.Model;
+
+namespace SchemaExplorer
+{
+	/// <summary>
+	/// The program's main window: the loaded schema as a tree from its root tag.
+	/// </summary>
+	public class MainWindow : System.Windows.Forms.Form
+	{
+		/// <summary>
+		/// The program's settings.
+		/// </summary>
+		public static RegistryConfig RegConfig = new RegistryConfig();
+
+		// CONTROLS
+		private System.Windows.Forms.TreeView _treeSchema;
+
+		// MEMBERS
+		private AcordSchema _schema;
+
+		public MainWindow(AcordSchema schema, string fileName)
+		{
+			InitializeComponent();
+			_schema = schema;
+			Text = "Schema Explorer - " + fileName;
+			AddTagNode(_treeSchema.Nodes, _schema.RootTag).Expand();
+		}
+
+		private void InitializeComponent()
+		{
+			this._treeSchema = new System.Windows.Forms.TreeView();
+			this.SuspendLayout();
+			// 
+			// _treeSchema
+			// 
+			this._treeSchema.Dock = System.Windows.Forms.DockStyle.Fill;
+			this._treeSchema.HideSelection = false;
+			this._treeSchema.Name = "_treeSchema";
+			this._treeSchema.BeforeExpand += new System.Windows.Forms.TreeViewCancelEventHandler(this.Tree_BeforeExpand);
+			// 
+			// MainWindow
+			// 
+			this.ClientSize = new System.Drawing.Size(480, 560);
+			this.Controls.Add(this._treeSchema);
+			this.Name = "MainWindow";
+			this.Text = "Schema Explorer";
+			this.ResumeLayout(false);
+		}
+
+		#region Schema Tree
+		/// <summary>
+		/// The tags shown below a tag: its children, then the contents of its data type's full
+		/// usage, as SearchWindow walks them.
+		/// </summary>
+		private ArrayList GetChildTags(AcordTag tag)
+		{
+			ArrayList list = new ArrayList();
+			IEnumerator children = tag.Children;
+			while(children.MoveNext())
+				list.Add(children.Current);
+
+			TagUsage usage = _schema.GetFullUsage(_schema.GetDataType(tag.DataTypeName));
+			if(usage != null)
+			{
+				foreach(TagContent content in usage.Contents)
+				{
+					AcordTag child = _schema.GetTag(content.ID);
+					if(child != null)
+						list.Add(child);
+				}
+			}
+			return list;
+		}
+
+		/// <summary>
+		/// A node's children are added when it is first expanded; until then an empty node stands
+		/// in for them.
+		/// </summary>
+		private TreeNode AddTagNode(TreeNodeCollection nodes, AcordTag tag)
+		{
+			TreeNode node = new TreeNode(tag.Name);
+			node.Tag = tag;
+			if(GetChildTags(tag).Count > 0)
+				node.Nodes.Add(new TreeNode());
+			nodes.Add(node);
+			return node;
+		}
+
+		private void FillNode(TreeNode node)
+		{
+			if(node.Nodes.Count != 1 || node.Nodes[0].Tag != null)
+				return;
+			node.Nodes.Clear();
+			foreach(AcordTag child in GetChildTags((AcordTag)node.Tag))
+				AddTagNode(node.Nodes, child);
+		}
+
+		private void Tree_BeforeExpand(object sender, TreeViewCancelEventArgs e)
+		{
+			FillNode(e.Node);
+		}
+		#endregion
+
+		/// <summary>
+		/// Parses the dump file while a status window shows the progress. A file that cannot be
+		/// loaded shows its message and gives null.
+		/// </summary>
+		private static AcordSchema LoadSchema(string fileName)
+		{
+			StatusWindow status = new StatusWindow();
+			status.Show();
+			try
+			{
+				DumpFileParser parser = new DumpFileParser();
+				parser.FileName = fileName;
+				parser.StatusListener = status;
+				parser.Parse();
+				return parser.Schema;
+			}
+			catch(Exception e)
+			{
+				status.Hide();
+				MessageBox.Show(e.Message, "Schema Explorer", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return null;
+			}
+			finally
+			{
+				status.Close();
+			}
+		}
+
+		/// <summary>
+		/// Opens the dump file named by the first argument, or one chosen in a dialog.
+		/// </summary>
+		[STAThread]
+		static void Main(string[] args)
+		{
+			Application.EnableVisualStyles();
+
+			string fileName = args.Length > 0 ? args[0] : null;
+			if(fileName == null)
+			{
+				OpenFileDialog dialog = new OpenFileDialog();
+				dialog.Title = "Open an ACORD XML dump file";
+				dialog.Filter = "XML files (*.xml)|*.xml|All files (*.*)|*.*";
+				if(dialog.ShowDialog() != DialogResult.OK)
+					return;
+				fileName = dialog.FileName;
+			}
+
+			AcordSchema schema = LoadSchema(fileName);
+			if(schema != null)
+				Application.Run(new MainWindow(schema, fileName));
+		}
+	}
+}

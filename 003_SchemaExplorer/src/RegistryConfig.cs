@@ -1,0 +1,54 @@
+using System;
+using Microsoft.Win32;
+
+namespace SchemaExplorer
+{
+	/// <summary>
+	/// The program's settings, kept as values of the current user's registry key
+	/// Software\SchemaExplorer.
+	/// </summary>
+	public class RegistryConfig
+	{
+		private const string KEY_NAME = @"Software\SchemaExplorer";
+
+		/// <summary>
+		/// Deep enough for the deepest paths of a dump, while still ending the search through data
+		/// types that contain themselves.
+		/// </summary>
+		private const int DEFAULT_MAX_SEARCH_DEPTH = 30;
+
+		public RegistryConfig()
+		{
+		}
+
+		/// <summary>
+		/// A value of the key, or null when it has none.
+		/// </summary>
+		public object this[string strName]
+		{
+			get
+			{
+				using(RegistryKey key = Registry.CurrentUser.OpenSubKey(KEY_NAME))
+				{
+					return key == null ? null : key.GetValue(strName);
+				}
+			}
+			set
+			{
+				using(RegistryKey key = Registry.CurrentUser.CreateSubKey(KEY_NAME))
+				{
+					key.SetValue(strName, value);
+				}
+			}
+		}
+
+		public int MaxSearchDepth
+		{
+			get
+			{
+				object value = this["MaxSearchDepth"];
+				return value == null ? DEFAULT_MAX_SEARCH_DEPTH : Convert.ToInt32(value);
+			}
+		}
+	}
+}
