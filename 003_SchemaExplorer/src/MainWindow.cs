@@ -18,6 +18,7 @@ namespace SchemaExplorer
 
 		// CONTROLS
 		private System.Windows.Forms.TreeView _treeSchema;
+		private System.Windows.Forms.Button _btnSearch;
 
 		// MEMBERS
 		private AcordSchema _schema;
@@ -33,6 +34,7 @@ namespace SchemaExplorer
 		private void InitializeComponent()
 		{
 			this._treeSchema = new System.Windows.Forms.TreeView();
+			this._btnSearch = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
 			// _treeSchema
@@ -42,10 +44,18 @@ namespace SchemaExplorer
 			this._treeSchema.Name = "_treeSchema";
 			this._treeSchema.BeforeExpand += new System.Windows.Forms.TreeViewCancelEventHandler(this.Tree_BeforeExpand);
 			// 
+			// _btnSearch
+			// 
+			this._btnSearch.Dock = System.Windows.Forms.DockStyle.Top;
+			this._btnSearch.Name = "_btnSearch";
+			this._btnSearch.Text = "Search...";
+			this._btnSearch.Click += new System.EventHandler(this.Search_Click);
+			// 
 			// MainWindow
 			// 
 			this.ClientSize = new System.Drawing.Size(480, 560);
 			this.Controls.Add(this._treeSchema);
+			this.Controls.Add(this._btnSearch);
 			this.Name = "MainWindow";
 			this.Text = "Schema Explorer";
 			this.ResumeLayout(false);
@@ -102,6 +112,99 @@ namespace SchemaExplorer
 		private void Tree_BeforeExpand(object sender, TreeViewCancelEventArgs e)
 		{
 			FillNode(e.Node);
+		}
+
+		/// <summary>
+		/// The path of the node's parent, built as SearchWindow.SearchTag builds paths: "/A/B",
+		/// Entity tags adding no segment, and "" for the root.
+		/// </summary>
+		private static string GetParentPath(TreeNode node)
+		{
+			string path = "";
+			for(TreeNode parent = node.Parent; parent != null; parent = parent.Parent)
+			{
+				AcordTag tag = (AcordTag)parent.Tag;
+				if(tag.TagType != "Entity")
+					path = "/" + tag.Name + path;
+			}
+			return path;
+		}
+
+		/// <summary>
+		/// The node of the named tag among the nodes, looking through Entity nodes, which have no
+		/// segment of their own in a path.
+		/// </summary>
+		private TreeNode FindNode(TreeNodeCollection nodes, string name)
+		{
+			foreach(TreeNode node in nodes)
+			{
+				AcordTag tag = (AcordTag)node.Tag;
+				if(tag.TagType == "Entity")
+				{
+					FillNode(node);
+					TreeNode found = FindNode(node.Nodes, name);
+					if(found != null)
+						return found;
+				}
+				else if(tag.Name == name)
+					return node;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Selects the node at a path such as "/A/B", expanding the nodes on the way.
+		/// </summary>
+		private void SelectPath(string path)
+		{
+			TreeNodeCollection nodes = _treeSchema.Nodes;
+			TreeNode node = null;
+			foreach(string name in path.Substring(1).Split('/'))
+			{
+				node = FindNode(nodes, name);
+				if(node == null)
+					return;
+				FillNode(node);
+				nodes = node.Nodes;
+			}
+			_treeSchema.SelectedNode = node;
+			node.EnsureVisible();
+		}
+		#endregion
+
+		#region Search
+		/// <summary>
+		/// Opens the search window from the selected tag, or from the root when none is selected.
+		/// </summary>
+		private void Search_Click(object sender, EventArgs e)
+		{
+			SearchWindow search;
+			TreeNode node = _treeSchema.SelectedNode;
+			if(node != null)
+				search = new SearchWindow(_schema, (AcordTag)node.Tag, GetParentPath(node), RegConfig);
+			else
+				search = new SearchWindow(_schema, RegConfig);
+			search.OnSearchResultClick += new SearchWindow.SearchResultHandler(SearchResult_Click);
+			search.Show(this);
+		}
+
+		/// <summary>
+		/// A specification result selects its node; a code list result, "listId" or
+		/// "listId/value", shows the list's name and the value with its description.
+		/// </summary>
+		private void SearchResult_Click(object source, SearchResultClickEventArgs args)
+		{
+			if(args.Location == SearchResultClickEventArgs.PathLocation.Specification)
+			{
+				SelectPath(args.Path);
+				return;
+			}
+			string[] parts = args.Path.Split(new char[] { '/' }, 2);
+			CodeList list = _schema.GetCodeList(parts[0]);
+			string text = "Code list: " + list.Name;
+			if(parts.Length > 1)
+				text += "\n" + parts[1] + ": " + list[parts[1]];
+			MessageBox.Show(this, text, "Code List");
 		}
 		#endregion
 

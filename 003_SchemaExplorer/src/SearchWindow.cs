@@ -521,19 +521,18 @@ namespace SchemaExplorer
                 #region Hack To Support Wildcard Search
 				// Wildcard matching is anchored at the start of the text, but text left over after
 				// the pattern ends still matches. For example, "Pol?cy" matches "PolicyNumber".
-				// Each '*' jumps to the first following occurrence of the next pattern character,
+				// Each '*' jumps past the first following occurrence of the next pattern character,
 				// with no backtracking to later occurrences.
 				int i, j;
 
 				// loop through text (TT) and query string (SS)
 				for ( i=0, j=0; j<ctx.searchText.Length; j++ )
 				{
-					// This check runs before every pattern character, a trailing '*' included, so
-					// "Policy*" fails against "Policy" but matches "PolicyNumber".
-					if ( i >= text.Length )
-						return false;
-
 					char c = ctx.searchText[j];
+
+					// Only a '*' may match at the end of the text, so "Policy*" matches "Policy".
+					if ( i >= text.Length && c != '*' )
+						return false;
 
 					if ( c == '*' )
 					{
@@ -552,8 +551,9 @@ namespace SchemaExplorer
 						if ( i == text.Length )
 							return false;
 
-						// skip past the * or whatever character we were on
+						// skip past the * and the character it found, in both pattern and text
 						j++;
+						i++;
 					}
 					else if ( c == '?' )
 						i++;	// skip 1
@@ -594,10 +594,11 @@ namespace SchemaExplorer
 				try
 				{
 					int max = int.Parse ( _textMaxResultCount.Text );
-					// Only the context whose add brings the shared list to exactly max is flagged.
-					// With max 5, a zero or negative max, or a value that fails to parse, the
-					// count never equals it and no cap applies. When two threads run, only the one
-					// that adds the fifth item stops; the other thread's context keeps adding.
+					// The shared list holds no more than max, whichever context adds: an add past it
+					// is taken back, and each context that meets a full list is flagged. A zero or
+					// negative max, or a value that fails to parse, sets no cap.
+					if ( max > 0 && _lvResults.Items.Count > max )
+						_lvResults.Items.Remove ( item );
 					if ( _lvResults.Items.Count == max )
 						ctx.maxReached = true;
 				}
@@ -901,6 +902,10 @@ namespace SchemaExplorer
 				_cboSearch.Focus ();
 				return;
 			}
+
+			// Kept once among the last searches, which Window_Closing saves.
+			if ( ! _cboSearch.Items.Contains ( _cboSearch.Text ) )
+				_cboSearch.Items.Add ( _cboSearch.Text );
 
 			_lvResults.Items.Clear();
             // This lets the cleared list repaint before the worker threads start adding items.
