@@ -17,8 +17,15 @@ namespace SchemaExplorer
 		/// </summary>
 		private const int DEFAULT_MAX_SEARCH_DEPTH = 30;
 
+		private int _MaxSearchDepth;
+
+		/// <summary>
+		/// MaxSearchDepth is read once here, since each step of a search reads it.
+		/// </summary>
 		public RegistryConfig()
 		{
+			object value = this["MaxSearchDepth"];
+			_MaxSearchDepth = value == null ? DEFAULT_MAX_SEARCH_DEPTH : Convert.ToInt32(value);
 		}
 
 		/// <summary>
@@ -46,8 +53,7 @@ namespace SchemaExplorer
 		{
 			get
 			{
-				object value = this["MaxSearchDepth"];
-				return value == null ? DEFAULT_MAX_SEARCH_DEPTH : Convert.ToInt32(value);
+				return _MaxSearchDepth;
 			}
 		}
 	}
