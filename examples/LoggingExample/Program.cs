@@ -19,7 +19,7 @@ namespace LoggingExample
 			LogManager.Log("app", Level.WARNING, "a warning message");
 			LogManager.Log("app", Level.ERROR, "an error message", new InvalidOperationException("the cause"));
 			Trace.WriteLine("a trace line");
-			Console.WriteLine("CanLog(app, DEBUG) on the console: " + LogManager.CanLog("app", Level.DEBUG));
+			Console.WriteLine("CanLog(app, DEBUG), true as the file sink takes all levels: " + LogManager.CanLog("app", Level.DEBUG));
 		}
 	}
 }
