@@ -87,25 +87,31 @@ namespace SchemaExplorer
 		}
 
 		/// <summary>
-		/// A node's children are added when it is first expanded; until then an empty node stands
-		/// in for them.
+		/// A node's children are added when it is first expanded; until then a node holding their
+		/// list stands in for them.
 		/// </summary>
 		private TreeNode AddTagNode(TreeNodeCollection nodes, AcordTag tag)
 		{
 			TreeNode node = new TreeNode(tag.Name);
 			node.Tag = tag;
-			if(GetChildTags(tag).Count > 0)
-				node.Nodes.Add(new TreeNode());
+			ArrayList children = GetChildTags(tag);
+			if(children.Count > 0)
+			{
+				TreeNode standIn = new TreeNode();
+				standIn.Tag = children;
+				node.Nodes.Add(standIn);
+			}
 			nodes.Add(node);
 			return node;
 		}
 
 		private void FillNode(TreeNode node)
 		{
-			if(node.Nodes.Count != 1 || node.Nodes[0].Tag != null)
+			ArrayList children = node.Nodes.Count == 1 ? node.Nodes[0].Tag as ArrayList : null;
+			if(children == null)
 				return;
 			node.Nodes.Clear();
-			foreach(AcordTag child in GetChildTags((AcordTag)node.Tag))
+			foreach(AcordTag child in children)
 				AddTagNode(node.Nodes, child);
 		}
 
