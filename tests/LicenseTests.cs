@@ -1,3 +1,4 @@
+using System;
 using SolvoTro.License;
 using Xunit;
 
@@ -11,7 +12,8 @@ namespace SolvoTro.Tests
             AppLicense lic = new AppLicense();
             PermissionCookie cookie = lic.InUsePermission("Search");
             cookie.AddPermission("Search");
-            lic.InUsePermission("Search");
+            // Kept alive to the end: a collected cookie hands its permission back.
+            PermissionCookie other = lic.InUsePermission("Search");
             PermissionCookie child = lic.InUsePermission("Export");
             cookie.AddCookie(child);
             Assert.Equal(2, lic.InUseCount("Search"));
@@ -24,6 +26,7 @@ namespace SolvoTro.Tests
             child.Dispose();
             Assert.Equal(0, lic.InUseCount("Search"));
             Assert.Equal(0, lic.InUseCount("Export"));
+            GC.KeepAlive(other);
         }
     }
 }
