@@ -95,6 +95,19 @@ namespace SolvoTro.Tests
             Assert.DoesNotContain("dropped", text);
             Assert.Throws<XmlException>(() => LogManager.Configure(TestData.Xml("<logging><logHandler/></logging>")));
             Assert.Throws<XmlException>(() => Handler("<logSink><config/></logSink>"));
+
+            StringWriter traced = new StringWriter();
+            TextWriterTraceListener listener = new TextWriterTraceListener(traced);
+            Trace.Listeners.Add(listener);
+            try
+            {
+                Assert.False(Handler("<logSink><className>SolvoTro.Logging.NoSuchSink</className></logSink>").CanLog(Level.ERROR));
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+            }
+            Assert.Contains("Failed to create log sink SolvoTro.Logging.NoSuchSink", traced.ToString());
         }
 
         [Fact]

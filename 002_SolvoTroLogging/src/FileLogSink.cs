@@ -16,6 +16,9 @@ namespace SolvoTro.Logging
 		//output stream for the log file
 		private StreamWriter _writerCurrentLog = null;
 		private FileInfo _currentFile = null;
+		// The day the current file was started: its creation time when appended to, else the time
+		// it was truncated, since a reused file name may keep its old creation time.
+		private DateTime _dtCurrentStarted;
 
         #region properties
         private string _strFileName;
@@ -237,7 +240,7 @@ namespace SolvoTro.Logging
                         {
                             // A bad size is only traced and the previous MaxLogFileSize is kept.
                             // This differs from "maxLog", where a bad value throws.
-                            System.Diagnostics.Trace.WriteLine("Invalid format for MaxLogSize: value={0}",strChildValue);
+                            System.Diagnostics.Trace.WriteLine("Invalid format for MaxLogSize: value="+strChildValue);
                         }
                     }
                     else if(childElement.Name=="compress")
@@ -295,7 +298,7 @@ namespace SolvoTro.Logging
 				{
 					if(_bRotateDaily)
 					{
-						DateTime createOn = this._currentFile.CreationTime;
+						DateTime createOn = this._dtCurrentStarted;
 						if(createOn.Date != DateTime.Now.Date)
 						{
 							//then rotate the file
@@ -442,7 +445,7 @@ namespace SolvoTro.Logging
             }
             catch(DirectoryNotFoundException)
             {
-                System.Diagnostics.Trace.WriteLine("ERROR: Failed to read directory: '{0}'",_strFilePath);
+                System.Diagnostics.Trace.WriteLine("ERROR: Failed to read directory: '"+_strFilePath+"'");
                 System.Diagnostics.Trace.WriteLine("WARNING: Defaulting to local directory.");
 
                 //default to local directory     
@@ -482,7 +485,7 @@ namespace SolvoTro.Logging
                         }
                         catch(Exception)
                         {
-                            System.Diagnostics.Trace.WriteLine("ERROR: Failed to parse ID={0}",strID);
+                            System.Diagnostics.Trace.WriteLine("ERROR: Failed to parse ID="+strID);
                             //ignore
                         }
                     }
@@ -526,6 +529,7 @@ namespace SolvoTro.Logging
 
                     _currentFile = new FileInfo(strFullPath);
                     _writerCurrentLog = new StreamWriter(strFullPath,bAppend);
+                    _dtCurrentStarted = bAppend ? _currentFile.CreationTime : now;
                     // Called while the writer is already set, so Publish goes to its
                     // rotation-check branch rather than reopening the file.
                     Publish ("[Log started "+now.ToShortDateString()+" "+now.ToLongTimeString()+"]");

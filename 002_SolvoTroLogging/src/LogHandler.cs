@@ -224,7 +224,7 @@ namespace SolvoTro.Logging
 
 		/// <summary>
 		/// Builds a handler from each "logSink" child. A sink that cannot be created or configured
-		/// is skipped without any trace; only a missing className throws.
+		/// is skipped and the failure traced; only a missing className throws.
 		/// </summary>
 		public static LogHandler Configure(XmlElement eConfig)
         {
@@ -304,8 +304,9 @@ namespace SolvoTro.Logging
                     }
                     handler.AddSink(instance);
                 }
-                catch(Exception)
+                catch(Exception ex)
                 {
+                    System.Diagnostics.Trace.WriteLine("Failed to create log sink "+strSinkClassName+": "+ex.Message);
                 }
             }
 
