@@ -48,6 +48,7 @@ namespace SolvoTro.Tests
             Assert.Equal("C[20]", schema.GetTag("PolNumber").DataType);
             Assert.Equal("MailAddress_Type", schema.GetTag("Address").DataTypeName);
             Assert.True(schema.GetTag("OldPolNumber").Deprecated);
+            Assert.Null(schema.GetTag("Zip").Description);
             TagUsage policy = schema.GetUsage("Policy");
             Assert.True(policy.GetContent("PolNumber").Required);
             Assert.Equal("Unique for the carrier.", policy.GetContent("PolNumber").Description);
@@ -68,6 +69,7 @@ namespace SolvoTro.Tests
             Assert.Equal("C[5]", lob.DataType);
             Assert.Equal("LineOfBusiness", lob.CodeListName);
             Assert.Equal("Insurance", schema.GetTag("InsuranceSvcRq").Service);
+            Assert.Null(schema.GetTag("RqUID").Description);
             TagUsage request = schema.GetUsage("InsuranceSvcRq");
             Assert.Equal(new string[] { "RqUID", "LOBCd", "OldCd" }, ContentIds(request));
             Assert.True(request.IsAttributeRequired("id"));
@@ -103,6 +105,7 @@ namespace SolvoTro.Tests
             Assert.True(usage.IsAttributeRequired("id"));
             Assert.True(usage.IsAttributeDeprecated("DataRep"));
             Assert.Null(schema.GetFullUsage("Zip"));
+            Assert.True(schema.GetFullUsage("FullName").IsAttributeRequired("id"));
         }
 
         [Fact]
@@ -119,6 +122,8 @@ namespace SolvoTro.Tests
             path.Add(new XPathElement(schema.GetTag("Policy"), new XPathAxis()));
 
             Assert.Equal("/TXLife/Holding[id='H1' and Policy/PolNumber='123']/Policy", path.ToString());
+            Assert.Equal("123", axis.GetPathValue("Policy/PolNumber"));
+            Assert.Null(axis.GetPathValue("Policy/Other"));
         }
 
         [Fact]

@@ -22,10 +22,12 @@ namespace SchemaExplorer.ACORD {
 				AcordTag t = new AcordTag();
 				t.Name = PathUtils.GetElementValue(node,"TagName",null);
 				XmlNodeList aDesc = node.SelectNodes("Desc");
-				StringWriter oDesc = new StringWriter();
-				// Throws when a Tag has no Desc element; the description keeps its inner markup.
-				aDesc[0].WriteContentTo(new XmlTextWriter(oDesc)); 
-				t.Description = oDesc.ToString();
+				if ( aDesc.Count > 0 ) {
+					StringWriter oDesc = new StringWriter();
+					// A Tag with no Desc element keeps a null description; it keeps its inner markup.
+					aDesc[0].WriteContentTo(new XmlTextWriter(oDesc));
+					t.Description = oDesc.ToString();
+				}
 				t.CodeListName = node.GetAttribute("codelistRef");
 				t.Title = PathUtils.GetElementValue(node,"TagTitle",null);
 				t.ID = node.GetAttribute("id");

@@ -229,6 +229,12 @@ namespace SchemaExplorer.ACORD
 					
 					// Get the attributes for this tag
 
+					// A spec with attributes but no content group still needs a usage to hold them.
+					if(type.Usage == null && eSpec.SelectSingleNode("Attributes/Attribute") != null)
+					{
+						type.Usage = new TagUsage();
+					}
+
 					if(type.Usage != null)
 					{
 						// Get all attributes for this tag
@@ -274,11 +280,13 @@ namespace SchemaExplorer.ACORD
 
 
 				XmlNodeList descNodes = eTag.SelectNodes("Desc");
-				StringWriter sw = new StringWriter();
-				// This assumes every Tag has a Desc element; without one, indexing the empty list
-				// throws.
-				descNodes[0].WriteContentTo(new XmlTextWriter(sw));
-				tag.Description = sw.ToString();
+				// A Tag with no Desc element keeps a null description.
+				if(descNodes.Count > 0)
+				{
+					StringWriter sw = new StringWriter();
+					descNodes[0].WriteContentTo(new XmlTextWriter(sw));
+					tag.Description = sw.ToString();
+				}
 
 				tag.CodeListName = eTag.GetAttribute("codelistRef");
 				tag.Title = PathUtils.GetElementValue(eTag, "TagTitle", null);

@@ -149,7 +149,7 @@ namespace SchemaExplorer.Model {
 		/// </summary>
 		public string GetPathValue(string path) {
 			lock (_paths.SyncRoot) {
-				return GetElementValue(GetPathTag(path));
+				return GetElementValue(path);
 			}
 		}
 	}
