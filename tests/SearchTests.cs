@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using SchemaExplorer;
 using SchemaExplorer.Model;
@@ -80,10 +81,13 @@ namespace SolvoTro.Tests
         {
             using (SearchWindow window = new SearchWindow(Dump12, MainWindow.RegConfig))
             {
-                TestData.Call(window, "SearchTag", Dump12.RootTag, null, "", "Specification", Context("carrier"), 0);
-                Assert.Empty(Results(window));
+                // The box is read when a search starts; checking it during one changes nothing.
+                SearchWindow.SearchContext ctx = Context("carrier");
                 TestData.Field<CheckBox>(window, "_checkAnnotation").Checked = true;
-                TestData.Call(window, "SearchTag", Dump12.RootTag, null, "", "Specification", Context("carrier"), 0);
+                TestData.Call(window, "SearchTag", Dump12.RootTag, null, "", "Specification", ctx, 0);
+                Assert.Empty(Results(window));
+                ctx.bCheckAnnotation = true;
+                TestData.Call(window, "SearchTag", Dump12.RootTag, null, "", "Specification", ctx, 0);
                 Assert.Equal(new[] { "/TXLife/Holding/Policy/PolNumber" }, Results(window));
             }
         }
@@ -125,6 +129,34 @@ namespace SolvoTro.Tests
                 Assert.Equal(new[] { "/ACORD", "/ACORD/InsuranceSvcRq/LOBCd" }, Results(window));
                 Assert.True(spec.maxReached);
                 Assert.True(codes.maxReached);
+            }
+        }
+
+        [Fact]
+        public void LastSearchThreadReportsTheEndWithTheListUnlocked()
+        {
+            using (SearchWindow window = new SearchWindow(Dump113, MainWindow.RegConfig))
+            {
+                window.Show();
+                TestData.Field<CheckBox>(window, "_checkSpecification").Checked = false;
+                TestData.Field<CheckBox>(window, "_checkCodeLists").Checked = true;
+                TestData.Field<ComboBox>(window, "_cboSearch").Text = "none such";
+                Button button = TestData.Field<Button>(window, "_btnSearch");
+                TestData.Call(window, "Search_Click", button, EventArgs.Empty);
+                List<Thread> threads = TestData.Field<List<Thread>>(window, "_SearchThreads");
+                Thread worker = threads[0];
+                bool? unlocked = null;
+                // Closing the window takes the lock on this thread, which the end's report waits for.
+                button.TextChanged += delegate
+                {
+                    unlocked = Monitor.TryEnter(threads);
+                    if (unlocked.Value)
+                        Monitor.Exit(threads);
+                    worker.Abort();
+                };
+                while (unlocked == null)
+                    Application.DoEvents();
+                Assert.True(unlocked.Value);
             }
         }
 

@@ -630,6 +630,9 @@ namespace SchemaExplorer
 					// loop over all the code values
                     foreach (string val in vals.Codes)
                     {
+						if ( ctx.maxReached )
+							return;
+
 						bMatch = MatchQueryToText(val, ctx);
 						if (!bMatch) // and still no match, ignore the value and search obj desc
                         {
@@ -702,7 +705,7 @@ namespace SchemaExplorer
 			{
                 #region Search Applicable Tag Text For Matches
 				bMatch = MatchQueryToText ( tag.Name, ctx );
-				if ( ! bMatch && _checkAnnotation.Checked )
+				if ( ! bMatch && ctx.bCheckAnnotation )
 				{
 					bMatch = MatchQueryToText ( tag.Description, ctx );
 					if ( ! bMatch && content != null )
@@ -793,6 +796,16 @@ namespace SchemaExplorer
             }
             _Status.Hide();
         }
+
+        private void ShowSearchError(string msg)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(new UpdateStatusDelegate(ShowSearchError), new object[] { msg });
+                return;
+            }
+            MessageBox.Show(this, "An error occured while searching:\n" + msg);
+        }
         #endregion
 
 		private void DoSearchProc ( object obj )
@@ -836,22 +849,26 @@ namespace SchemaExplorer
 			}
 			catch ( Exception e )
 			{
-				MessageBox.Show ( this, "An error occured while searching:\n" + e.Message );
+				HideStatus();
+				ShowSearchError ( e.Message );
 			}
 
 			// An aborted thread never gets here, because the runtime re-raises
 			// ThreadAbortException at the end of its catch block. Only a thread that finishes or
 			// fails removes itself, and the last one to do so resets the button and reports the
-			// count.
+			// count. It does so after leaving the lock, which closing the window takes on the UI
+			// thread that these calls wait for.
+			bool bLast;
 			lock ( _SearchThreads )
 			{
 				_SearchThreads.Remove ( Thread.CurrentThread );
-				if ( _SearchThreads.Count == 0 )
-				{
-					SetSearchButtonText ( "Search" );
-					ShowSearchResult ();
-                    UpdateStatus("Searching completed.");
-				}
+				bLast = _SearchThreads.Count == 0;
+			}
+			if ( bLast )
+			{
+				SetSearchButtonText ( "Search" );
+				ShowSearchResult ();
+                UpdateStatus("Searching completed.");
 			}
 		}
 
@@ -913,7 +930,9 @@ namespace SchemaExplorer
 
 			// On several processors, code lists and the specification each get their own thread
 			// and their own context. Each context sets only one of bCheckCodeLists or bCheckSpec,
-			// so each DoSearchProc runs a single phase.
+			// so each DoSearchProc runs a single phase. The list stays locked until every thread
+			// is in it, so none can find it empty and report the end early.
+			Monitor.Enter ( _SearchThreads );
 			if ( Environment.ProcessorCount > 1 )
 			{
                 // create a thread for codelists
@@ -982,6 +1001,7 @@ namespace SchemaExplorer
 				thread.Start ( ctx );
 				_SearchThreads.Add ( thread );
 			}
+			Monitor.Exit ( _SearchThreads );
 			_btnSearch.Text = "Stop";
 		}
 
