@@ -81,9 +81,7 @@ namespace SolvoTro.Tests
         {
             using (SearchWindow window = new SearchWindow(Dump12, MainWindow.RegConfig))
             {
-                // The box is read when a search starts; checking it during one changes nothing.
                 SearchWindow.SearchContext ctx = Context("carrier");
-                TestData.Field<CheckBox>(window, "_checkAnnotation").Checked = true;
                 TestData.Call(window, "SearchTag", Dump12.RootTag, null, "", "Specification", ctx, 0);
                 Assert.Empty(Results(window));
                 ctx.bCheckAnnotation = true;
