@@ -24,7 +24,7 @@ namespace SchemaExplorer.ACORD {
 				XmlNodeList aDesc = node.SelectNodes("Desc");
 				if ( aDesc.Count > 0 ) {
 					StringWriter oDesc = new StringWriter();
-					// A Tag with no Desc element keeps a null description; it keeps its inner markup.
+					// A Tag with no Desc element keeps a null description; a Desc keeps its inner markup.
 					aDesc[0].WriteContentTo(new XmlTextWriter(oDesc));
 					t.Description = oDesc.ToString();
 				}
