@@ -101,8 +101,8 @@ namespace SolvoTro.License
                     {
                         // One release per stored entry, so a permission added twice is released
                         // twice.
-                        foreach (string bob in p)
-                            lic.ReleasePermission(bob);
+                        foreach (string perm in p)
+                            lic.ReleasePermission(perm);
 
                         p.Clear();
                     }
