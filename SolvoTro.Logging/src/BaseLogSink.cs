@@ -229,7 +229,7 @@ namespace SolvoTro.Logging
                     }
                     else if(child.Name.Equals("filter"))
                     {
-                        XmlElement formatterElement = child as XmlElement;
+                        XmlElement filterElement = child as XmlElement;
                         //look for any assembly reference
                         Type foundType = null;
                         // Same lookup rules as for formatters. A failure is only traced, so the
@@ -237,9 +237,9 @@ namespace SolvoTro.Logging
                         try
                         {
                             //find the filter
-                            if(formatterElement.HasAttribute("assembly"))
+                            if(filterElement.HasAttribute("assembly"))
                             {
-                                Assembly asm = Assembly.Load(formatterElement.GetAttribute("assembly"));
+                                Assembly asm = Assembly.Load(filterElement.GetAttribute("assembly"));
                                 foundType = asm.GetType(strNodeValue);
                             }
                             else

@@ -188,7 +188,7 @@ namespace SolvoTro.Logging
                     {
                         // Only the exact lowercase "true" enables this setting; "True" or "1"
                         // leave it off.
-                        RotateOnStartup = (strChildValue == "true")?true:false;
+                        RotateOnStartup = strChildValue == "true";
                     }
                     else if(childElement.Name == "maxLog")
                     {
@@ -203,7 +203,7 @@ namespace SolvoTro.Logging
                     }
                     else if(childElement.Name == "daily")
                     {
-                        RotateDaily = (strChildValue == "true")?true:false;
+                        RotateDaily = strChildValue == "true";
                     }
                     else if(childElement.Name == "maxSize")
                     {
@@ -213,27 +213,27 @@ namespace SolvoTro.Logging
                             // example, "10M" gives 10*1048576 = 10485760 bytes, while a bare "500"
                             // means 500 bytes. A one-character value is never treated as having a
                             // suffix.
-                            long KB = 1;
+                            long lMultiplier = 1;
                             if(strChildValue.Length>1)
                             {
                                 char ch = strChildValue[strChildValue.Length-1];
                                 if(ch == 'M' || ch == 'm')
                                 {
-                                    KB = 1024*1024;
+                                    lMultiplier = 1024*1024;
                                     strChildValue = strChildValue.Substring(0,strChildValue.Length-1);
                                 }
                                 else if(ch == 'G' || ch == 'g')
                                 {
-                                    KB = 1024*1024*1024;
+                                    lMultiplier = 1024*1024*1024;
                                     strChildValue = strChildValue.Substring(0,strChildValue.Length-1);
                                 }
                                 else if(ch == 'K' || ch == 'k')
                                 {
-                                    KB = 1024;
+                                    lMultiplier = 1024;
                                     strChildValue = strChildValue.Substring(0,strChildValue.Length-1);
                                 }
                             }
-                            MaxLogFileSize = Int64.Parse(strChildValue) * KB;
+                            MaxLogFileSize = Int64.Parse(strChildValue) * lMultiplier;
                             LimitLogFileSize = true;
                         }
                         catch(Exception)
@@ -245,7 +245,7 @@ namespace SolvoTro.Logging
                     }
                     else if(childElement.Name=="compress")
                     {
-                        CompressAfterRotate = (strChildValue=="true")?true:false;
+                        CompressAfterRotate = strChildValue == "true";
                     }
                 }
             }
@@ -298,8 +298,7 @@ namespace SolvoTro.Logging
 				{
 					if(_bRotateDaily)
 					{
-						DateTime createOn = this._dtCurrentStarted;
-						if(createOn.Date != DateTime.Now.Date)
+						if(_dtCurrentStarted.Date != DateTime.Now.Date)
 						{
 							//then rotate the file
 							_writerCurrentLog.WriteLine("[Log daily rotation triggers on "+DateTime.Now.ToShortDateString()+" at "+DateTime.Now.ToLongTimeString()+"]");

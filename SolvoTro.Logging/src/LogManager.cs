@@ -133,7 +133,7 @@ namespace SolvoTro.Logging
 	}
 
     /// <summary>
-    /// Forwards all trace text to the named handler at level 0; Write and WriteLine are treated
+    /// Forwards all trace text to the named handler at Level.DEBUG; Write and WriteLine are treated
     /// alike, so no line break is added.
     /// </summary>
     public class SimpleTraceListener : TraceListener
@@ -147,12 +147,12 @@ namespace SolvoTro.Logging
 
         public override void Write(string str)
         {
-            LogManager.Log(_Handler, 0, str);
+            LogManager.Log(_Handler, Level.DEBUG, str);
         }
 
         public override void WriteLine(string str)
         {
-            LogManager.Log(_Handler, 0, str);
+            LogManager.Log(_Handler, Level.DEBUG, str);
         }
     }
 }
