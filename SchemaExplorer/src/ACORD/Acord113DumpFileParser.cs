@@ -88,10 +88,10 @@ namespace SchemaExplorer.ACORD {
 				nodes = node.SelectNodes("Attributes/Attribute");
 				foreach ( XmlElement attr in nodes ) {
 					string id = attr.GetAttribute("idref");
-					string reqReq = attr.GetAttribute("required");
-					// Throws if an Attribute lacks... no: GetAttribute returns an empty string
-					// when missing, so a missing flag reads as not required.
-					u.AddAttribute(id, reqReq.ToLower().Equals("yes"));
+					string required = attr.GetAttribute("required");
+					// GetAttribute returns an empty string when the flag is missing, so it reads as
+					// not required.
+					u.AddAttribute(id, required.ToLower().Equals("yes"));
 				}
 
 				// Groups are walked with a stack, so nested groups are flattened into one content

@@ -246,9 +246,8 @@ namespace SchemaExplorer.ACORD
 							string required = eAttr.GetAttribute("required");
 							string deprecated = eAttr.GetAttribute("deprecated");
 						
-							// This throws if a required or deprecated attribute is missing? No: a
-							// missing attribute gives an empty string, which compares as not
-							// "yes".
+							// A missing required or deprecated attribute gives an empty string,
+							// which compares as not "yes".
 							type.Usage.AddAttribute(idref, 
 								required.ToLower().Equals("yes"),
 								deprecated.ToLower().Equals("yes"));
@@ -379,9 +378,9 @@ namespace SchemaExplorer.ACORD
 				
 				usage.ID = eTag.GetAttribute("idref");
 
-				// cTag may be null. The usage is still stored, but no parent/child links are made
-				// for it.
-				AcordTag cTag = schema.GetTag(usage.ID);
+				// parentTag may be null. The usage is still stored, but no parent/child links are
+				// made for it.
+				AcordTag parentTag = schema.GetTag(usage.ID);
 
 				// Get attributes for this tag
 				nodes = eTag.SelectNodes("Attributes/Attribute");
@@ -452,12 +451,12 @@ namespace SchemaExplorer.ACORD
 
 						// This links the usage's owner to each content tag that exists. Add throws
 						// for an Element owner unless the content is its own entity.
-						if(cTag != null)
+						if(parentTag != null)
 						{
 							AcordTag childTag = schema.GetTag(content.ID);
 							if(childTag != null)
 							{
-								cTag.Add(childTag);
+								parentTag.Add(childTag);
 							}
 						}
 					}

@@ -58,8 +58,7 @@ namespace SchemaExplorer.ACORD {
 			string parserClass = null;
 
 			if ( version == null ) {
-				XmlNodeList nodes = null;
-				nodes = doc.SelectNodes("ACORD-XML-DOC");
+				XmlNodeList nodes = doc.SelectNodes("ACORD-XML-DOC");
 				if ( nodes.Count == 0 ) {
 					throw new XmlException("Missing ACORD-XML-DOC root element.");
 				}
