@@ -13,7 +13,8 @@ using SchemaExplorer.Model;
 namespace SchemaExplorer
 {
 	/// <summary>
-	/// Summary description for SearchWindow.
+	/// Searches the schema's specification and code lists for a text, and raises
+	/// OnSearchResultClick when a result is opened.
 	/// </summary>
 	public class SearchWindow : System.Windows.Forms.Form
 	{
@@ -604,7 +605,7 @@ namespace SchemaExplorer
 				}
 				catch ( Exception )
 				{
-					// it's <string>.Length, I don't care
+					// not a number: no cap
 				}
 			}
 		}
@@ -612,14 +613,14 @@ namespace SchemaExplorer
 		private void SearchCodeLists ( string context, SearchContext ctx )
 		{
 			// loop over the hashtable
-			string code = null;
-			CodeList vals;
+			string desc = null;
+			CodeList list;
             foreach (string key in _schema.CodeLists.Keys)
             {
 				if ( ctx.maxReached )
 					return;
 
-				vals = (CodeList)_schema.CodeLists[key];
+				list = (CodeList)_schema.CodeLists[key];
 				bool bMatch = MatchQueryToText ( key, ctx );
 
 				// When the code list name matches, only the list key is added and its values are
@@ -628,7 +629,7 @@ namespace SchemaExplorer
 				if ( ! bMatch ) // it didn't match the code name
                 {
 					// loop over all the code values
-                    foreach (string val in vals.Codes)
+                    foreach (string val in list.Codes)
                     {
 						if ( ctx.maxReached )
 							return;
@@ -636,8 +637,8 @@ namespace SchemaExplorer
 						bMatch = MatchQueryToText(val, ctx);
 						if (!bMatch) // and still no match, ignore the value and search obj desc
                         {
-							code = vals[val];
-							bMatch = MatchQueryToText ( code, ctx );
+							desc = list[val];
+							bMatch = MatchQueryToText ( desc, ctx );
 						}
   
 						// match found in code val or code desc, add to results
@@ -653,7 +654,7 @@ namespace SchemaExplorer
 					ListViewItem item = new ListViewItem ( new string[] { key, context } );
 					AddSearchResult ( item, ctx );
 				}
-			} // for hash.Count
+			} // foreach code list
 		}
 
 		private void SearchTag ( AcordTag tag, AcordTag parent, string path, string context, SearchContext ctx, int depth )
@@ -874,7 +875,7 @@ namespace SchemaExplorer
 
 		private void ShowSearchResult ()
 		{
-			// hack around to avoid deadlock -- not sure why we need this
+			// the message box is shown on the UI thread, as the other helpers do
 			if ( InvokeRequired )
 			{
 				this.Invoke ( new MethodInvoker(ShowSearchResult) );
@@ -1007,10 +1008,9 @@ namespace SchemaExplorer
 
 		private void Result_Click(object sender, System.EventArgs e)
 		{
-			string path = null;
 			if ( _lvResults.SelectedItems.Count == 0 )
 				return;
-			path = _lvResults.SelectedItems[0].SubItems[0].Text;
+			string path = _lvResults.SelectedItems[0].SubItems[0].Text;
 			string location =_lvResults.SelectedItems[0].SubItems[1].Text;
 
 			SearchResultClickEventArgs.PathLocation pl = SearchResultClickEventArgs.PathLocation.Specification;
